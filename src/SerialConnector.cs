@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO.Ports;
 
+delegate void SerialPacketReceivedEventHandler(SerialPacket packet);
+delegate void SerialPacketErrorEventHandler(String message);
+
 /// <summary>
 /// Frames outgoing packets and reassembles incoming bytes into packets. Received and error events
 /// fire on the thread that raises DataReceived, which is a worker thread, not the UI thread.
@@ -118,7 +121,7 @@ class SerialConnector : SerialPort
             evt(value0);
     }
 
-    private void SerialDataReceived(object sender, SerialDataReceivedEventArgs e)
+    internal void SerialDataReceived(object sender, SerialDataReceivedEventArgs e)
     {
         int DataToRead = 0;
         int ChkPtr = 0;
