@@ -1,12 +1,14 @@
 using System;
 using System.Drawing;
+using System.IO.Ports;
 using System.Windows.Forms;
 
 namespace SmartPowerSupply
 {
 	/// <summary>
 	/// Main window. It holds the supply's settings, which VoutForm and VinForm read when they open;
-	/// an OK in either dialog is applied back here. Flags are ints, nonzero meaning on.
+	/// an OK in either dialog is applied back here and written to the supply. Flags are ints,
+	/// nonzero meaning on.
 	/// </summary>
 	public class Form1 : System.Windows.Forms.Form
 	{
@@ -22,10 +24,25 @@ namespace SmartPowerSupply
 		private System.Windows.Forms.Button output3_button;
 		private System.Windows.Forms.Button vin_button;
 		private System.Windows.Forms.Label status_label;
+		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.ComboBox port_combo;
+		private System.Windows.Forms.Button connect_button;
+		private System.Windows.Forms.Timer serial_timer;
+
+		private SerialConnector connector;
 
 		public Form1()
 		{
 			InitializeComponent();
+
+			// 8 data bits, no parity and one stop bit are the port's defaults.
+			connector = new SerialConnector();
+			connector.BaudRate = 115200;
+			connector.OnSerialPacketReceived += new SerialPacketReceivedEventHandler(connector_OnSerialPacketReceived);
+			connector.OnSerialPacketError += new SerialPacketErrorEventHandler(connector_OnSerialPacketError);
+			port_combo.Items.AddRange(SerialPort.GetPortNames());
+			// Mono never raises DataReceived, so there the timer reads what has arrived.
+			serial_timer.Enabled = Type.GetType("Mono.Runtime") != null;
 		}
 
 		private void InitializeComponent()
@@ -35,7 +52,30 @@ namespace SmartPowerSupply
 			output3_button = new System.Windows.Forms.Button();
 			vin_button = new System.Windows.Forms.Button();
 			status_label = new System.Windows.Forms.Label();
+			label1 = new System.Windows.Forms.Label();
+			port_combo = new System.Windows.Forms.ComboBox();
+			connect_button = new System.Windows.Forms.Button();
+			serial_timer = new System.Windows.Forms.Timer();
 			SuspendLayout();
+
+			label1.AutoSize = true;
+			label1.Location = new System.Drawing.Point(12, 15);
+			label1.Name = "label1";
+			label1.Text = "Port";
+
+			// Typing is allowed, since under Mono a port can be any path.
+			port_combo.Location = new System.Drawing.Point(50, 12);
+			port_combo.Name = "port_combo";
+			port_combo.Size = new System.Drawing.Size(168, 21);
+
+			connect_button.Location = new System.Drawing.Point(224, 11);
+			connect_button.Name = "connect_button";
+			connect_button.Size = new System.Drawing.Size(100, 23);
+			connect_button.Text = "Connect";
+			connect_button.Click += new System.EventHandler(connect_button_Click);
+
+			serial_timer.Interval = 50;
+			serial_timer.Tick += new System.EventHandler(serial_timer_Tick);
 
 			output1_button.Location = new System.Drawing.Point(12, 45);
 			output1_button.Name = "output1_button";
@@ -71,11 +111,144 @@ namespace SmartPowerSupply
 			Controls.Add(output3_button);
 			Controls.Add(output2_button);
 			Controls.Add(output1_button);
+			Controls.Add(connect_button);
+			Controls.Add(port_combo);
+			Controls.Add(label1);
 			FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
 			MaximizeBox = false;
 			Name = "Form1";
 			Text = "Smart Power Supply";
+			FormClosed += new System.Windows.Forms.FormClosedEventHandler(Form1_FormClosed);
 			ResumeLayout(false);
+		}
+
+		private void Form1_FormClosed(object sender, System.Windows.Forms.FormClosedEventArgs e)
+		{
+			serial_timer.Stop();
+			connector.Close();
+		}
+
+		/// <summary>
+		/// (Re)opens the connector on the port box's port and asks the supply for its settings.
+		/// </summary>
+		private void connect_button_Click(object sender, System.EventArgs e)
+		{
+			try
+			{
+				connector.Close();
+				connector.PortName = port_combo.Text;
+				connector.Open();
+			}
+			catch (Exception ex)
+			{
+				status_label.Text = "Could not open " + port_combo.Text + ": " + ex.Message;
+				return;
+			}
+			status_label.Text = "Connected to " + port_combo.Text;
+
+			SerialPacket packet = new SerialPacket();
+			packet.IsBatch = true;
+			packet.BatchLength = 10;
+			connector.TransmitPacket(packet);
+		}
+
+		private void serial_timer_Tick(object sender, System.EventArgs e)
+		{
+			if (connector.IsOpen && connector.BytesToRead > 0)
+				connector.SerialDataReceived(connector, null);
+		}
+
+		// The connector's events fire on a worker thread on .NET, so they hand over to the window.
+		private void connector_OnSerialPacketReceived(SerialPacket packet)
+		{
+			BeginInvoke(new SerialPacketReceivedEventHandler(show_reply), new object[] { packet });
+		}
+
+		private void connector_OnSerialPacketError(String message)
+		{
+			BeginInvoke(new SerialPacketErrorEventHandler(show_status), new object[] { message });
+		}
+
+		private void show_status(String message)
+		{
+			status_label.Text = message;
+		}
+
+		private void show_reply(SerialPacket packet)
+		{
+			if (packet.CommandFailed != 0)
+				status_label.Text = "The supply refused the command at register " + packet.Address;
+			else if (!packet.HasData)
+				status_label.Text = "Settings written to the supply";
+			else if (packet.IsBatch && packet.BatchLength == 10 && packet.Address == 0)
+			{
+				vin_cutoff = get_float(packet, 0);
+				output1_enabled = packet.GetDataByte(4);
+				low_current1_enabled = packet.GetDataByte(5);
+				cutoff1_override = packet.GetDataByte(6);
+				v1_target = get_float(packet, 2);
+				iout1_max = get_float(packet, 3);
+				output2_enabled = packet.GetDataByte(16);
+				low_current2_enabled = packet.GetDataByte(17);
+				cutoff2_override = packet.GetDataByte(18);
+				v2_target = get_float(packet, 5);
+				iout2_max = get_float(packet, 6);
+				output3_enabled = packet.GetDataByte(28);
+				low_current3_enabled = packet.GetDataByte(29);
+				cutoff3_override = packet.GetDataByte(30);
+				v3_target = get_float(packet, 8);
+				iout3_max = get_float(packet, 9);
+				status_label.Text = "Settings read from the supply";
+			}
+		}
+
+		/// <summary>
+		/// Sends every setting as the ten registers from address 0, each 4 bytes, high byte first.
+		/// </summary>
+		private void write_settings()
+		{
+			SerialPacket packet = new SerialPacket();
+			packet.HasData = true;
+			packet.IsBatch = true;
+			packet.BatchLength = 10;
+			set_float(packet, 0, vin_cutoff);
+			set_flags(packet, 1, output1_enabled, low_current1_enabled, cutoff1_override);
+			set_float(packet, 2, v1_target);
+			set_float(packet, 3, iout1_max);
+			set_flags(packet, 4, output2_enabled, low_current2_enabled, cutoff2_override);
+			set_float(packet, 5, v2_target);
+			set_float(packet, 6, iout2_max);
+			set_flags(packet, 7, output3_enabled, low_current3_enabled, cutoff3_override);
+			set_float(packet, 8, v3_target);
+			set_float(packet, 9, iout3_max);
+			connector.TransmitPacket(packet);
+		}
+
+		private static void set_float(SerialPacket packet, int register, float value)
+		{
+			byte[] bytes = BitConverter.GetBytes(value);
+			if (BitConverter.IsLittleEndian)
+				Array.Reverse(bytes);
+			for (int i = 0; i < 4; i++)
+				packet.SetDataByte(register * 4 + i, bytes[i]);
+		}
+
+		private static float get_float(SerialPacket packet, int register)
+		{
+			byte[] bytes = new byte[4];
+			for (int i = 0; i < 4; i++)
+				bytes[i] = packet.GetDataByte(register * 4 + i);
+			if (BitConverter.IsLittleEndian)
+				Array.Reverse(bytes);
+			return BitConverter.ToSingle(bytes, 0);
+		}
+
+		private static void set_flags(SerialPacket packet, int register, int enabled, int low_current, int cutoff_override)
+		{
+			packet.SetDataByte(register * 4, (byte)(enabled != 0 ? 1 : 0));
+			packet.SetDataByte(register * 4 + 1, (byte)(low_current != 0 ? 1 : 0));
+			packet.SetDataByte(register * 4 + 2, (byte)(cutoff_override != 0 ? 1 : 0));
+			packet.SetDataByte(register * 4 + 3, 0);
 		}
 
 		private void output1_button_Click(object sender, System.EventArgs e)
@@ -97,8 +270,8 @@ namespace SmartPowerSupply
 		{
 			using (VoutForm form = new VoutForm(this, output))
 			{
-				if (form.ShowDialog(this) == DialogResult.OK)
-					apply_vout_form(form, output);
+				if (form.ShowDialog(this) == DialogResult.OK && apply_vout_form(form, output))
+					write_settings();
 			}
 		}
 
@@ -106,8 +279,8 @@ namespace SmartPowerSupply
 		{
 			using (VinForm form = new VinForm(this))
 			{
-				if (form.ShowDialog(this) == DialogResult.OK)
-					apply_vin_form(form);
+				if (form.ShowDialog(this) == DialogResult.OK && apply_vin_form(form))
+					write_settings();
 			}
 		}
 
