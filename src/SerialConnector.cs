@@ -12,8 +12,8 @@ delegate void SerialPacketErrorEventHandler(String message);
 /// </summary>
 class SerialConnector : SerialPort
 {
-    private SerialPacketReceivedEventHandler er;
-    private SerialPacketErrorEventHandler es;
+    private SerialPacketReceivedEventHandler PacketReceivedHandlers;
+    private SerialPacketErrorEventHandler PacketErrorHandlers;
     private byte[] RXBuffer;
     private int RXBufPtr;
     private SerialPacket RXPacket;
@@ -87,38 +87,36 @@ class SerialConnector : SerialPort
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         add
-        { er = (SerialPacketReceivedEventHandler)System.Delegate.Combine(this.er, (System.Delegate)value); }
+        { PacketReceivedHandlers = (SerialPacketReceivedEventHandler)System.Delegate.Combine(this.PacketReceivedHandlers, value); }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         remove
-        { er = (SerialPacketReceivedEventHandler)System.Delegate.Remove(this.er, (System.Delegate)value); }
+        { PacketReceivedHandlers = (SerialPacketReceivedEventHandler)System.Delegate.Remove(this.PacketReceivedHandlers, value); }
     }
 
-    protected void raise_OnSerialPacketReceived(SerialPacket value0)
+    protected void raise_OnSerialPacketReceived(SerialPacket packet)
     {
-        SerialPacketReceivedEventHandler evt = null;
         // Copied to a local so that a handler removed on another thread between the check and the
         // call cannot leave a null delegate to invoke.
-        evt = this.er;
-        if ((System.Object)evt != null)
-            evt(value0);
+        SerialPacketReceivedEventHandler evt = this.PacketReceivedHandlers;
+        if (evt != null)
+            evt(packet);
     }
 
     public event SerialPacketErrorEventHandler OnSerialPacketError
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         add
-        { es = (SerialPacketErrorEventHandler)System.Delegate.Combine(this.es, (System.Delegate)value); }
+        { PacketErrorHandlers = (SerialPacketErrorEventHandler)System.Delegate.Combine(this.PacketErrorHandlers, value); }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         remove
-        { es = (SerialPacketErrorEventHandler)System.Delegate.Remove(this.es, (System.Delegate)value); }
+        { PacketErrorHandlers = (SerialPacketErrorEventHandler)System.Delegate.Remove(this.PacketErrorHandlers, value); }
     }
 
-    protected void raise_OnSerialPacketError(String value0)
+    protected void raise_OnSerialPacketError(String message)
     {
-        SerialPacketErrorEventHandler evt = null;
-        evt = this.es;
-        if (!(System.Object.ReferenceEquals(evt, null)))
-            evt(value0);
+        SerialPacketErrorEventHandler evt = this.PacketErrorHandlers;
+        if (evt != null)
+            evt(message);
     }
 
     internal void SerialDataReceived(object sender, SerialDataReceivedEventArgs e)
