@@ -46,11 +46,8 @@ class SerialConnector : SerialPort
 
     public void TransmitPacket(SerialPacket packet)
     {
-        byte[] buffer = null;
-        UInt16 temp16;
-
         // 100 bytes covers the largest packet, which is 67 bytes.
-        buffer = new byte[100];
+        byte[] buffer = new byte[100];
 
         buffer[0] = (byte)'s';
         buffer[1] = (byte)'n';
@@ -62,10 +59,9 @@ class SerialConnector : SerialPort
         {
             for (int i = 0; i < packet.DataLength; i++) { buffer[i + 5] = packet.GetDataByte(i); }
             packet.ComputeChecksum();
-            temp16 = packet.Checksum;
             // Checksum goes out high byte first; the receive side reads it back the same way.
-            buffer[packet.DataLength + 5] = (byte)(temp16 >> 8);
-            buffer[packet.DataLength + 6] = (byte)(temp16 & 0xFF);
+            buffer[packet.DataLength + 5] = (byte)(packet.Checksum >> 8);
+            buffer[packet.DataLength + 6] = (byte)(packet.Checksum & 0xFF);
             this.Write(buffer, 0, packet.PacketLength);
         }
         catch (Exception)
@@ -123,14 +119,14 @@ class SerialConnector : SerialPort
     {
         int DataToRead = 0;
         int ChkPtr = 0;
-        int Temp = 0;
+        int PktPtr = 0;
         int i = 0;
         bool HeaderFound;
         bool _Batch;
         bool _HasData;
         byte RXPacketDataLength;
-        byte temp8;
-        byte RXSerial;
+        byte RXAddress;
+        byte RXDescriptor;
         UInt16 RXChecksum;
         int RXLength = 0;
         SerialPacket RXPacket = null;
@@ -167,11 +163,11 @@ class SerialConnector : SerialPort
             // 'n', 'p' tag.
             for (ChkPtr = 0; ChkPtr < (RXBufPtr - 2); ChkPtr++)
             {
-                if ((RXBuffer[ChkPtr] == 115) && (RXBuffer[ChkPtr + 1] == 110) && (RXBuffer[ChkPtr + 2] == 112))
+                if ((RXBuffer[ChkPtr] == 's') && (RXBuffer[ChkPtr + 1] == 'n') && (RXBuffer[ChkPtr + 2] == 'p'))
                 {
                     HeaderFound = true;
                     //Header found at this location:
-                    Temp = ChkPtr;
+                    PktPtr = ChkPtr;
                     break;
                 }
             }
@@ -191,25 +187,25 @@ class SerialConnector : SerialPort
             }
 
 
-            int RXPktLen = RXBufPtr - Temp;
+            int RXPktLen = RXBufPtr - PktPtr;
             if (HeaderFound && (RXPktLen >= 7))
             {
                 //Check if we have enough bytes to fill out the complete packet:
 
                 //Packet descriptor and address are the next two bytes we receive:
-                RXSerial = RXBuffer[Temp + 3];
-                temp8 = RXBuffer[Temp + 4];
+                RXDescriptor = RXBuffer[PktPtr + 3];
+                RXAddress = RXBuffer[PktPtr + 4];
 
                 // From here on, DataToRead holds the full packet length, not a read count.
-                if ((RXSerial & 0x80) != 0) _HasData = true; else _HasData = false;
-                if ((RXSerial & 0x40) != 0) _Batch = true; else _Batch = false;
+                if ((RXDescriptor & 0x80) != 0) _HasData = true; else _HasData = false;
+                if ((RXDescriptor & 0x40) != 0) _Batch = true; else _Batch = false;
 
                 //Data length is dependant on batch operation:
 
                 if (_HasData && !_Batch) DataToRead = 7 + 4;
                 else if (_HasData && _Batch)
                 {
-                    RXPacketDataLength = (byte)((RXSerial >> 2) & 0x0F);
+                    RXPacketDataLength = (byte)((RXDescriptor >> 2) & 0x0F);
                     DataToRead = (RXPacketDataLength * 4) + 7;
                 }
                 else if (!_HasData) DataToRead = 7 + 0;
@@ -220,18 +216,18 @@ class SerialConnector : SerialPort
                     // A fresh packet per message, so a handler may keep the reference after this
                     // method moves on.
                     RXPacket = new SerialPacket();
-                    RXPacket.Address = temp8;
-                    RXPacket.PacketDescriptor = RXSerial;
+                    RXPacket.Address = RXAddress;
+                    RXPacket.PacketDescriptor = RXDescriptor;
 
-                    Temp += 5;
+                    PktPtr += 5;
                     for (i = 0; i < RXPacket.DataLength; i++)
                     {
-                        RXPacket.SetDataByte(i, RXBuffer[Temp + i]);
+                        RXPacket.SetDataByte(i, RXBuffer[PktPtr + i]);
                     }
 
-                    // Checksum is the last two bytes of the packet, high byte first. Temp - 5 +
+                    // Checksum is the last two bytes of the packet, high byte first. PktPtr - 5 +
                     // DataToRead is the index just past the packet.
-                    RXChecksum = (UInt16)((((UInt16)RXBuffer[Temp - 5 + DataToRead - 2]) << 8) | (UInt16)RXBuffer[Temp - 5 + DataToRead - 1]);
+                    RXChecksum = (UInt16)((RXBuffer[PktPtr - 5 + DataToRead - 2] << 8) | RXBuffer[PktPtr - 5 + DataToRead - 1]);
 
                     RXPacket.ComputeChecksum();
                     // A packet with a bad checksum is still consumed whole, so scanning resumes
@@ -244,13 +240,13 @@ class SerialConnector : SerialPort
 
 
                     //Delete consumed buffer data:
-                    for (i = 0; i < RXBufPtr - (Temp - 5 + DataToRead); i++)
+                    for (i = 0; i < RXBufPtr - (PktPtr - 5 + DataToRead); i++)
                     {
                         // Shifting down also drops any junk bytes ahead of the header. Example: a
                         // header at 2 with 4 data bytes ends at 13, so 13 bytes are removed.
-                        RXBuffer[i] = RXBuffer[Temp - 5 + DataToRead + i];
+                        RXBuffer[i] = RXBuffer[PktPtr - 5 + DataToRead + i];
                     }
-                    RXBufPtr -= (Temp - 5 + DataToRead);
+                    RXBufPtr -= (PktPtr - 5 + DataToRead);
                 }
                 else break; //Didn't have enough bytes in buffer.
             }
