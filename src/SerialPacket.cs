@@ -111,9 +111,7 @@ class SerialPacket
     {
         get
         {
-            byte temp;
-            temp = (byte)((_PacketDescriptor >> 2) & 0x0F);
-            return temp;
+            return (byte)((_PacketDescriptor >> 2) & 0x0F);
         }
         set
         {
@@ -131,9 +129,7 @@ class SerialPacket
     {
         get
         {
-            byte temp;
-            temp = (byte)(_PacketDescriptor & 0x01);
-            return temp;
+            return (byte)(_PacketDescriptor & 0x01);
         }
         set
         {
@@ -191,24 +187,24 @@ class SerialPacket
     /// </summary>
     public void ComputeChecksum()
     {
-        UInt16 temp;
+        UInt16 sum;
         int i;
 
-        temp = 0;
+        sum = 0;
 
         //SNP Packet Tag
-        temp += 0x73; //'s'
-        temp += 0x6E; //'n'
-        temp += 0x70; //'p'
+        sum += 0x73; //'s'
+        sum += 0x6E; //'n'
+        sum += 0x70; //'p'
 
-        temp += _PacketDescriptor;
-        temp += _Address;
+        sum += _PacketDescriptor;
+        sum += _Address;
 
         for (i = 0; i < DataLength; i++)
         {
-            temp += Data[i];
+            sum += Data[i];
         }
-        _Checksum = temp;
+        _Checksum = sum;
     }
 
 }
