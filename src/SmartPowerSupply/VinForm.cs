@@ -32,13 +32,13 @@ namespace SmartPowerSupply
 
         /// <summary>
         /// parent must be a Form1, or the cast throws. Any exception here disposes the form before
-        /// it propagates, because getting is set only after the last control is filled.
+        /// it propagates, because created is set only after the last control is filled.
         /// </summary>
         public VinForm(Form parent)
         {
             float curr_cutoff;
             int c1, c2, c3;
-            bool getting = false;
+            bool created = false;
 
             try
             {
@@ -49,10 +49,9 @@ namespace SmartPowerSupply
                 c2 = ((Form1)parent).cutoff2_override;
                 c1 = ((Form1)parent).cutoff1_override;
 
-                float f = curr_cutoff;
                 // Shown with two decimals in the current culture, so 11.5 becomes "11.50";
                 // MaxLength 5 fits such values up to "99.99".
-                this.cutoff_text.Text = f.ToString("F2");
+                this.cutoff_text.Text = curr_cutoff.ToString("F2");
 
                 // Any nonzero override value counts as enabled.
                 if (c1 != 0)
@@ -68,17 +67,17 @@ namespace SmartPowerSupply
                 if (c3 != 0)
                 {
                     this.override3_checkbox.Checked = true;
-                    getting = true;
+                    created = true;
                 }
                 else
                 {
                     this.override3_checkbox.Checked = false;
-                    getting = true;
+                    created = true;
                 }
             }
             finally
             {
-                if (!getting)
+                if (!created)
                 {
                     base.Dispose(true);
                 }
@@ -90,16 +89,16 @@ namespace SmartPowerSupply
         /// </summary>
         public VinForm()
         {
-            bool getting = false;
+            bool created = false;
 
             try
             {
                 InitializeComponent();
-                getting = true;
+                created = true;
             }
             finally
             {
-                if (!getting)
+                if (!created)
                 {
                     base.Dispose(true);
                 }
@@ -111,40 +110,32 @@ namespace SmartPowerSupply
         /// </summary>
         public String get_cutoff_text()
         {
-            String getteR = this.cutoff_text.Text;
-            return getteR;
+            return this.cutoff_text.Text;
         }
 
         public bool get_override1_checked()
         {
-            Boolean getteR = this.override1_checkbox.Checked;
-            return getteR;
+            return this.override1_checkbox.Checked;
         }
 
         public bool get_override2_checked()
         {
-            Boolean getteR = this.override2_checkbox.Checked;
-            return getteR;
+            return this.override2_checkbox.Checked;
         }
 
         public bool get_override3_checked()
         {
-            Boolean getteR = this.override3_checkbox.Checked;
-            return getteR;
+            return this.override3_checkbox.Checked;
         }
 
         /// <summary>
         /// Releases the component container when there is one; called only from Dispose(true).
         /// </summary>
-        private void dispose()
+        private void dispose_components()
         {
             if (this.components != null)
             {
-                IDisposable idisp = (IDisposable)this.components;
-                if (idisp != null)
-                {
-                    idisp.Dispose();
-                }
+                this.components.Dispose();
             }
         }
         /// <summary>
@@ -290,7 +281,7 @@ namespace SmartPowerSupply
             {
                 try
                 {
-                    dispose();
+                    dispose_components();
                 }
                 finally
                 {
