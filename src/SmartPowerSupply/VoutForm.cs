@@ -85,7 +85,8 @@ namespace SmartPowerSupply
 					if (((Form1) Form).cutoff2_override != 0)
 						cutoff_override_checkbox.Checked = true;
 					else
-						cutoff_override_checkbox.Checked = false;					break;
+						cutoff_override_checkbox.Checked = false;
+					break;
 				case 3:
 					Text = "Output 3 Settings";
 					voltage_text.Text = ((Form1) Form).v3_target.ToString("F2");
@@ -104,7 +105,8 @@ namespace SmartPowerSupply
 					if (((Form1) Form).cutoff3_override != 0)
 						cutoff_override_checkbox.Checked = true;
 					else
-						cutoff_override_checkbox.Checked = false;					break;
+						cutoff_override_checkbox.Checked = false;
+					break;
 			}
 		}
 
